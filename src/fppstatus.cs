@@ -1,3 +1,5 @@
+using PRINTER_STATUS = fppstatus.Status;
+using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 
 namespace fppstatus
@@ -128,6 +130,7 @@ internal unsafe class Module
     /// implementation flag; SuppressUnmanagedCodeSecurity skips the per-call stack walk for
     /// unmanaged code permission.
     /// </summary>
+    [DllImport("kernel32")]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute, MethodImplAttribute(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
     public static extern void Sleep(uint p0);
     
@@ -135,15 +138,19 @@ internal unsafe class Module
     /// The last argument receives the number of bytes actually transferred, which can be fewer than
     /// requested.
     /// </summary>
+    [DllImport("fppdevice")]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute, MethodImplAttribute(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
     public static extern int WriteDevice(void* p0, byte* p1, uint p2, uint* p3);
     
+    [DllImport("fppdevice")]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute, MethodImplAttribute(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
     public static extern int ReadDevice(void* p0, byte* p1, uint p2, uint* p3);
     
+    [DllImport("fppdevice")]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute, MethodImplAttribute(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
     public static extern void CloseDevice(void* p0);
     
+    [DllImport("fppdevice")]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute, MethodImplAttribute(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
     public static extern uint GetDeviceStatus(void* p0, PRINTER_STATUS* p1);
     
@@ -151,18 +158,22 @@ internal unsafe class Module
     /// The handle comes back through the pointer-to-pointer argument and must later be passed to
     /// CloseDevice.
     /// </summary>
+    [DllImport("fppdevice")]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute, MethodImplAttribute(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
     public static extern int OpenDevice(void** p0, sbyte* p1);
     
     /// <summary>
     /// GlobalFree returns null on success and the handle itself on failure.
     /// </summary>
+    [DllImport("kernel32")]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute, MethodImplAttribute(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
     public static extern void* GlobalFree(void* p0);
     
+    [DllImport("fppdevice")]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute, MethodImplAttribute(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
     public static extern int EnumDevicePorts(ALL_PORT* p0);
     
+    [DllImport("kernel32")]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute, MethodImplAttribute(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
     public static extern void* GlobalAlloc(uint p0, uint p1);
 }

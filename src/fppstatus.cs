@@ -132,7 +132,7 @@ internal unsafe class Module
     /// </summary>
     [DllImport("kernel32")]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute, MethodImplAttribute(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-    public static extern void Sleep(uint p0);
+    public static extern void Sleep(uint milliseconds);
     
     /// <summary>
     /// The last argument receives the number of bytes actually transferred, which can be fewer than
@@ -140,19 +140,19 @@ internal unsafe class Module
     /// </summary>
     [DllImport("fppdevice")]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute, MethodImplAttribute(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-    public static extern int WriteDevice(void* p0, byte* p1, uint p2, uint* p3);
+    public static extern int WriteDevice(void* device, byte* buffer, uint size, uint* transferred);
     
     [DllImport("fppdevice")]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute, MethodImplAttribute(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-    public static extern int ReadDevice(void* p0, byte* p1, uint p2, uint* p3);
+    public static extern int ReadDevice(void* device, byte* buffer, uint size, uint* transferred);
     
     [DllImport("fppdevice")]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute, MethodImplAttribute(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-    public static extern void CloseDevice(void* p0);
+    public static extern void CloseDevice(void* device);
     
     [DllImport("fppdevice")]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute, MethodImplAttribute(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-    public static extern uint GetDeviceStatus(void* p0, PRINTER_STATUS* p1);
+    public static extern uint GetDeviceStatus(void* device, PRINTER_STATUS* status);
     
     /// <summary>
     /// The handle comes back through the pointer-to-pointer argument and must later be passed to
@@ -160,20 +160,20 @@ internal unsafe class Module
     /// </summary>
     [DllImport("fppdevice")]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute, MethodImplAttribute(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-    public static extern int OpenDevice(void** p0, sbyte* p1);
+    public static extern int OpenDevice(void** device, sbyte* port);
     
     /// <summary>
     /// GlobalFree returns null on success and the handle itself on failure.
     /// </summary>
     [DllImport("kernel32")]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute, MethodImplAttribute(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-    public static extern void* GlobalFree(void* p0);
+    public static extern void* GlobalFree(void* memory);
     
     [DllImport("fppdevice")]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute, MethodImplAttribute(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-    public static extern int EnumDevicePorts(ALL_PORT* p0);
+    public static extern int EnumDevicePorts(ALL_PORT* ports);
     
     [DllImport("kernel32")]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute, MethodImplAttribute(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-    public static extern void* GlobalAlloc(uint p0, uint p1);
+    public static extern void* GlobalAlloc(uint flags, uint bytes);
 }

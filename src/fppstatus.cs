@@ -1,11 +1,8 @@
-using PRINTER_STATUS = fppstatus.Status;
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 
 namespace fppstatus
 {
-    using System.Runtime.InteropServices;
-
     public enum PrinterStatusEnum { 
         PRINTER_STATUS_DRYING = 7, 
         PRINTER_STATUS_FORM_FEED_NEEDED = 6, 
@@ -48,7 +45,7 @@ namespace fppstatus
         public bool alignment_needed;
         public bool confused;
         public byte ink_level;
-    } ;
+    }
 
     /// <summary>
     /// The remaining fields are meaningful only when status_valid is set.
@@ -91,7 +88,7 @@ namespace fppstatus
         public int PhotoCyanDropCount;
         public int PhotoMagentaDropCount;
         public int PhotoBlackDropCount;
-    } ;
+    }
 
     public partial class FPPStatus
     {
@@ -120,7 +117,7 @@ namespace fppstatus
         {
             return SetUp(true);
         }
-    } ;
+    }
 }
 
 internal unsafe class Module
@@ -152,7 +149,7 @@ internal unsafe class Module
     
     [DllImport("fppdevice")]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute, MethodImplAttribute(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-    public static extern uint GetDeviceStatus(void* device, PRINTER_STATUS* status);
+    public static extern uint GetDeviceStatus(void* device, fppstatus.Status* status);
     
     /// <summary>
     /// The handle comes back through the pointer-to-pointer argument and must later be passed to

@@ -1,5 +1,3 @@
-using System.Runtime.InteropServices;
-
 /// <summary>
 /// Eight zero-terminated port names of 16 bytes each, filled by EnumDevicePorts.
 /// </summary>
@@ -14,7 +12,6 @@ namespace fppstatus
     {
         static readonly byte[] RefreshRequest = System.Text.Encoding.ASCII.GetBytes("REFRESH\r\n");
 
-        [return: MarshalAs(UnmanagedType.U1)]
         bool SetUp(bool refresh)
         {
             status.status_valid = false;
@@ -57,5 +54,5 @@ namespace fppstatus
                     return false;
             return true;
         }
-    } ;
+    }
 }
